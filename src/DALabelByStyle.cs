@@ -353,7 +353,7 @@ WHERE ISNULL(a.nums,0)!=0 AND a.code=@BillID"
             // showing 0. size15 is the remainder: the whole total minus sizes 1 to 14 (ELSE 0
             // there, so the subtraction never turns null). It therefore holds every quantity whose
             // KeyID is 15 or above. Example: total 20, sizes 1 to 14 sum to 17, so size15 is 3.
-            sql += $@"
+            sql += @"
 SELECT A.款式编号,A.款式名称,A.助记码,A.款式说明,A.颜色编号,A.颜色名称,A.颜色,
 (SELECT MAX(sizename) FROM #TempSize WHERE KeyID=1) AS 尺码1,
 (SELECT MAX(sizename) FROM #TempSize WHERE KeyID=2) AS 尺码2,
