@@ -347,6 +347,8 @@ select @clothing_id,@x_price", CloudHelper.BaseDB() + "_Label.dbo." + usertable)
                 rows = "select " + rows + " union all";
                 sb.AppendLine(rows);
             }
+            //没有行时不插入
+            if (dt.Rows.Count == 0) return;
             //去掉最后一个union all
             string sql = sb.ToString().Substring(0,sb.ToString().Length -11);
             db.Execute(sql);
@@ -375,6 +377,8 @@ select @clothing_id,@x_price", CloudHelper.BaseDB() + "_Label.dbo." + usertable)
                 rows = "select @crname,@crdate," + rows + " union all";
                 sb.AppendLine(rows);
             }
+            //没有行时不插入
+            if (dt.Rows.Count == 0) return;
             //去掉最后一个union all
             string sql = sb.ToString().Substring(0, sb.ToString().Length - 11);
             db.Execute(sql, new { crname = crname, crdate = crdate });
