@@ -217,27 +217,26 @@ FROM dbo.b_stylesubs a,dbo.b_size b
 WHERE a.size_id=b.id and a.style_id=@id and a.states=1;");
 
             var sizelist = builder.Query(new { id = id });
-            StringBuilder giftSizeCreateSql = new StringBuilder();
-            StringBuilder giftSizeSelectSql = new StringBuilder();
-            StringBuilder giftSizePivotSql = new StringBuilder();
+            StringBuilder sizeCreateSql = new StringBuilder();
+            StringBuilder sizeSelectSql = new StringBuilder();
+            StringBuilder sizePivotSql = new StringBuilder();
 
             foreach (Cloud.Public.DbObject size in sizelist)
             {
                 // Size codes are lowercased and bracketed so they can serve as column names. The
                 // create and select fragments each begin with a comma, ready to follow earlier
                 // columns.
-                giftSizeCreateSql.Append($", [{size.GetString("sizeid").ToLower()}] int");
-                giftSizeSelectSql.Append($", [{size.GetString("sizeid").ToLower()}] int");
-                giftSizePivotSql.Append($" [{size.GetString("sizeid").ToLower()}],");
+                sizeCreateSql.Append($", [{size.GetString("sizeid").ToLower()}] int");
+                sizeSelectSql.Append($", [{size.GetString("sizeid").ToLower()}] int");
+                sizePivotSql.Append($" [{size.GetString("sizeid").ToLower()}],");
             }
-            var view = new Cloud.Public.DbObject
+            return new Cloud.Public.DbObject
             {
-                {  "sb_createz",giftSizeCreateSql.ToString()},
-                {  "sb_selectz",giftSizeSelectSql.ToString()},
-                {  "sb_pivot",giftSizePivotSql.Length > 0 ? giftSizePivotSql.ToString().Substring(0,giftSizePivotSql.ToString().Length-1) : ""},
+                {  "sb_createz",sizeCreateSql.ToString()},
+                {  "sb_selectz",sizeSelectSql.ToString()},
+                {  "sb_pivot",sizePivotSql.Length > 0 ? sizePivotSql.ToString().Substring(0,sizePivotSql.ToString().Length-1) : ""},
                 {"list",sizelist }
             };
-            return view;
         }
         /// <summary>
         /// 查询标签字表
@@ -288,11 +287,10 @@ GROUP BY b.id,b.styleid,b.s_name,b.j_price,b.x_price;", p.GetStyle(1, "b.id"));
 
         private string GetPrintSellMainSql(string company)
         {
-            string sql = @"SELECT  * 
+            return @"SELECT  * 
 INTO {0}
 FROM    dbo.u_prnstylelab
 where id=@id";
-            return sql;
         }
 
         private string GetPrintSellSubSql()
@@ -301,7 +299,7 @@ where id=@id";
             // without a "table already exists" error. KeyID is handed out by IDENTITY in size
             // showorder, so KeyID 1 is the first size shown. The #Temp1 join leaves KeyID as 11
             // when a size has no #TempSize entry. Rows with zero or null quantity are left out.
-            string sql = $@"IF OBJECT_ID('tempdb..#TempSize')<>0 DROP TABLE #TempSize;	   
+            return @"IF OBJECT_ID('tempdb..#TempSize')<>0 DROP TABLE #TempSize;	   
 IF OBJECT_ID('tempdb..#Temp1')<>0 DROP TABLE #Temp1;	
 IF OBJECT_ID('tempdb..#Temp2')<>0 DROP TABLE #Temp2;	    
 DECLARE @BillID VARCHAR(50)
@@ -338,7 +336,6 @@ FROM    dbo.u_prnstylelabsub a
         LEFT JOIN dbo.#TempSize AS e ON e.sizeid = d.sizeid
 WHERE ISNULL(a.nums,0)!=0 AND a.code=@BillID"
             ;
-            return sql;
         }
 
         public void GetPrintSellFifteenSizeTable(Cloud.Public.DbBase db, string main_table, string sub_table, string id, string company)
