@@ -76,9 +76,9 @@ END;", usertable);
         {
             string sql;
             sql = string.Format("SELECT OBJECT_ID('{0}') AS _table_id", usertable);
-            DbObject _result = db.QueryItem(sql);
+            DbObject tableInfo = db.QueryItem(sql);
 
-            if (_result.GetInt32("_table_id") == 0)
+            if (tableInfo.GetInt32("_table_id") == 0)
             {
                 createUserTmLabelTable(db, usertable);
             }
@@ -89,9 +89,9 @@ END;", usertable);
                 { sb.AppendLine(string.Format("TRUNCATE TABLE {0};", usertable)); }
 
                 //修改字段结构
-                DbArray _result_1 = db.Query( //创建字段
+                DbArray columnScripts = db.Query( //创建字段
                        @"SELECT * FROM view_table_columns WHERE 表名='tm_style_list'");
-                foreach (DbObject row in _result_1)
+                foreach (DbObject row in columnScripts)
                 {
                     if (row.GetString("创建字段脚本") != "") { sb.AppendLine(row.GetString("创建字段脚本")); }
                 }
@@ -138,8 +138,8 @@ select @clothing_id,@x_price", CloudHelper.BaseDB() + "_Label.dbo." + usertable)
         }
         public void addBatchTablerecords1(DbFactory db, string usertable, DataTable dt, string crname, DateTime crdate)
         {
-            string talabelname= CloudHelper.BaseDB() + "_Label.dbo.tm_style_label_records";
-            string speciallistname= CloudHelper.BaseDB() + "_Label.dbo." + usertable;
+            string recordsTable= CloudHelper.BaseDB() + "_Label.dbo.tm_style_label_records";
+            string labelTable= CloudHelper.BaseDB() + "_Label.dbo." + usertable;
             string sql;
             sql = string.Format(
 @"insert into {0}(
@@ -314,7 +314,7 @@ select @clothing_id,@x_price", CloudHelper.BaseDB() + "_Label.dbo." + usertable)
     st_material,
     @crname as cr_name,
     @crdate as cr_date
-	 FROM {1};", talabelname, speciallistname);
+	 FROM {1};", recordsTable, labelTable);
             db.Execute(sql, new { crname = crname, crdate = crdate });
         }
         /// <summary>
